@@ -1,0 +1,41 @@
+using System;
+using System.Windows;
+
+namespace navonline.wpf
+{
+    /// <summary>
+    /// Interaction logic for SetDevizaArfolyam.xaml
+    /// </summary>
+    public partial class SetDevizaArfolyam : Window
+    {
+        public decimal Arfolyam { get; set; }
+        public bool ResultOK { get; set; }
+
+        public SetDevizaArfolyam()
+        {
+            InitializeComponent();
+        }
+
+
+        /// <summary>
+        /// Parsing follows the current culture. Text that does not parse leaves Arfolyam at its
+        /// previous value, 0 by default, yet ResultOK is still true.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            var l = new decimal();
+            if (Decimal.TryParse(arfolyam.Text.Trim(), out l))
+            {
+                Arfolyam = l;
+            }
+            ResultOK = true;
+            Close();
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            ResultOK = false;
+            Close();
+        }
+    }
+}
