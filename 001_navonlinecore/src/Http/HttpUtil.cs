@@ -148,6 +148,7 @@ namespace navonline.core.Http
             var receivestream = wr.GetResponseStream();
             var reader = new StreamReader(receivestream, Encoding.UTF8);
             content = reader.ReadToEnd();
+            wr.Close();
             Debug.Write(content);
             Utils.Logger(content, Utils.xmlpath + GetTimeStamp("yyyy_MM_dd_HH_mm_ss_ffff") + "_response.xml", false);
             return content;

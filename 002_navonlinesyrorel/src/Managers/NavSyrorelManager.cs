@@ -3,6 +3,7 @@ using navonline.Managers;
 using navonline.syrorel.data;
 using navonline.DTO;
 using navonline.core;
+using navonline.core.Http;
 using System;
 
 namespace navonline.syrorel.Managers
@@ -116,6 +117,11 @@ namespace navonline.syrorel.Managers
             xmlkey = SettingsDataprovider.Get("NAV_XMLKEY");
             xmlexchangekey = SettingsDataprovider.Get("NAV_EXCHANGEKEY");
             taxnumber = SettingsDataprovider.Get("CEGADO");
+            var url = SettingsDataprovider.Get("NAV_URL").Trim();
+            if (!string.IsNullOrEmpty(url))
+            {
+                HttpUtil.api = url;
+            }
             return new NavMainManager(userid,password,xmlkey,xmlexchangekey,taxnumber);
         }
 
