@@ -1,4 +1,3 @@
-using Briberen.Core.Wpf.Classes;
 using navonline.core;
 using navonline.core.NAVClasses;
 using navonline.wpf.Viewmodels;
@@ -8,7 +7,7 @@ using System.Linq;
 
 namespace navonline.wpf.Classes
 {
-    public class UIHelper
+    public static class UIHelper
     {
 
         public static void ShowError(GeneralErrorResponse res)
@@ -34,7 +33,7 @@ namespace navonline.wpf.Classes
 
             System.Windows.MessageBox.Show(message + ret + ret1, "Figyelem", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
         }
-        public static void ExceptionHandler(Exception ex, string msg = "Hiba a müvelet végrehajtása közben")
+        public static void ExceptionHandler(this Exception ex, string msg = "Hiba a müvelet végrehajtása közben")
         {
             Utils.Log(msg);
             Utils.Log(ex.Message);
@@ -51,7 +50,7 @@ namespace navonline.wpf.Classes
             {
                 msg = "Kapcsolódási hiba";
             }
-            Briberen.Core.Wpf.Classes.UIHelper.ShowException(ex, msg);
+            ShowException(ex, msg);
         }
 
         public static string GetVatNumber(string old)

@@ -1,4 +1,3 @@
-using Briberen.Core.Wpf.Classes;
 using Briberen.Core.Wpf.Wpf;
 using navonline.core.NAVClasses;
 using System.Linq;
