@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using navonline.core.Http;
 using navonline.DTO;
 using navonline.Managers;
 using Xunit;
@@ -14,6 +15,7 @@ namespace navonline.tests
         public NavMainManagerTests(Stubs stubs)
         {
             this.stubs = stubs;
+            HttpUtil.api = stubs.NavUrl;
         }
 
         private NavMainManager Manager(string password = null)

@@ -1,11 +1,11 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using navonline.core;
-using navonline.core.Http;
 using Xunit;
 
 namespace navonline.tests
@@ -18,7 +18,9 @@ namespace navonline.tests
         public static readonly string Root = FindRoot();
         public readonly string[] TechUser = File.ReadLines(Path.Combine(Root, "stubs", "NavApiStub", "techuser.txt")).First(l => !l.StartsWith("#")).Split(';');
         public readonly string NavUrl;
+        public readonly string ConnectString;
         private readonly Process nav;
+        private readonly Process sql;
 
         public Stubs()
         {
@@ -26,7 +28,29 @@ namespace navonline.tests
             var port = FreePort();
             nav = Start("NavApiStub", $"{port} \"{Path.Combine(Root, "stubs", "NavApiStub", "techuser.txt")}\" \"{Path.Combine(Root, "stubs", "NavApiStub", "taxpayers.txt")}\"");
             NavUrl = "http://127.0.0.1:" + port;
-            HttpUtil.api = NavUrl;
+
+            port = FreePort();
+            var database = Path.Combine(Path.GetTempPath(), "navonline-tests-" + port + ".db");
+            sql = Start("SqlServerStub", $"{port} \"{database}\" \"{Path.Combine(Root, "002_navonlinesyrorel", "sql", "schema.sql")}\" \"{Path.Combine(Root, "stubs", "demo.sql")}\"");
+            ConnectString = $"DRIVER=SQL Server;SERVER=127.0.0.1,{port};DATABASE=navonline;UID=sa;PWD=sa";
+            LegacySettings.Set(ConnectString);
+            Setting("NAV_URL", NavUrl);
+        }
+
+        /// <summary>
+        /// Changes a systemprefs row, as the invoicing system's settings screen would.
+        /// </summary>
+        public void Setting(string code, string value)
+        {
+            LegacySettings.Set(ConnectString);
+            using (var conn = new SqlConnection(Briberen.Foxpro.FoxproCompatiblity.GetOldConnectionString()))
+            {
+                conn.Open();
+                var command = new SqlCommand("update systemprefs set ertek=@value where code=@code", conn);
+                command.Parameters.AddWithValue("@value", value);
+                command.Parameters.AddWithValue("@code", code);
+                command.ExecuteNonQuery();
+            }
         }
 
         public static Process Start(string stub, string arguments)
@@ -68,6 +92,7 @@ namespace navonline.tests
         public void Dispose()
         {
             nav.Kill();
+            sql.Kill();
         }
     }
 
