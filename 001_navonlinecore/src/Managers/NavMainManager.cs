@@ -277,7 +277,7 @@ namespace navonline.Managers
                             new XElement(data + "lineGrossAmountNormal", Number(l.Net + l.Vat)),
                             new XElement(data + "lineGrossAmountNormalHUF", Huf(l.Net + l.Vat, szamla))))))));
 
-            var net = lines.Sum(l => l.Net);
+            var netSum = lines.Sum(l => l.Net);
             var vatSum = lines.Sum(l => l.Vat);
             invoice.Add(new XElement(data + "invoiceSummary",
                 new XElement(data + "summaryNormal",
@@ -289,13 +289,13 @@ namespace navonline.Managers
                         new XElement(data + "vatRateVatData",
                             new XElement(data + "vatRateVatAmount", Number(g.Sum(l => l.Vat))),
                             new XElement(data + "vatRateVatAmountHUF", Huf(g.Sum(l => l.Vat), szamla))))),
-                    new XElement(data + "invoiceNetAmount", Number(net)),
-                    new XElement(data + "invoiceNetAmountHUF", Huf(net, szamla)),
+                    new XElement(data + "invoiceNetAmount", Number(netSum)),
+                    new XElement(data + "invoiceNetAmountHUF", Huf(netSum, szamla)),
                     new XElement(data + "invoiceVatAmount", Number(vatSum)),
                     new XElement(data + "invoiceVatAmountHUF", Huf(vatSum, szamla))),
                 new XElement(data + "summaryGrossData",
-                    new XElement(data + "invoiceGrossAmount", Number(net + vatSum)),
-                    new XElement(data + "invoiceGrossAmountHUF", Huf(net + vatSum, szamla)))));
+                    new XElement(data + "invoiceGrossAmount", Number(netSum + vatSum)),
+                    new XElement(data + "invoiceGrossAmountHUF", Huf(netSum + vatSum, szamla)))));
 
             return new XElement(data + "InvoiceData",
                 new XAttribute(XNamespace.Xmlns + "base", bas),
