@@ -45,6 +45,11 @@ namespace navonline.tests
             Assert.Equal("", row.navresponse);
             Assert.Null(NavSyrorelManager.SendInvoice(1));
             Assert.Equal(sent.TransactionID, Dataprovider.GetBizfej(1).navtranid);
+
+            // A reversal reference stored as 0 points at no invoice: it is a normal invoice.
+            stubs.Execute("update bizfej set sprev=0 where code=7");
+            sent = NavSyrorelManager.SendInvoice(7);
+            Assert.Equal("DONE", NavSyrorelManager.QueryInvoiceState(sent.TransactionID, 7).invoiceStatus);
         }
 
         [Fact]

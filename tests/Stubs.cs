@@ -42,13 +42,23 @@ namespace navonline.tests
         /// </summary>
         public void Setting(string code, string value)
         {
+            Execute("update systemprefs set ertek=@value where code=@code", ("@value", value), ("@code", code));
+        }
+
+        /// <summary>
+        /// Changes the database as the invoicing system would.
+        /// </summary>
+        public void Execute(string sql, params (string name, object value)[] parameters)
+        {
             LegacySettings.Set(ConnectString);
             using (var conn = new SqlConnection(Briberen.Foxpro.FoxproCompatiblity.GetOldConnectionString()))
             {
                 conn.Open();
-                var command = new SqlCommand("update systemprefs set ertek=@value where code=@code", conn);
-                command.Parameters.AddWithValue("@value", value);
-                command.Parameters.AddWithValue("@code", code);
+                var command = new SqlCommand(sql, conn);
+                foreach (var p in parameters)
+                {
+                    command.Parameters.AddWithValue(p.name, p.value);
+                }
                 command.ExecuteNonQuery();
             }
         }

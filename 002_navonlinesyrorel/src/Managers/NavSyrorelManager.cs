@@ -144,9 +144,9 @@ namespace navonline.syrorel.Managers
             szla.Vevo.CustomerVatStatus = (CustomerVatStatusEnum) actbizfej.vatstatus;
             szla.Kelt = actbizfej.kelt.Value;
             szla.Teljesites = actbizfej.teljdatum.Value;
-            // Any value in sprev marks the invoice as a reversal, even a value of 0, while the
-            // modification check below also requires a value above 0.
-            szla.Storno = actbizfej.sprev.HasValue;
+            // A value above 0 in sprev marks the invoice as a reversal, as modprevbiz below marks a
+            // modification.
+            szla.Storno = actbizfej.sprev.HasValue && actbizfej.sprev.Value > 0;
             szla.NullasAfaIndoklas = actbizfej.nullasafa;
             szla.Devizanem = SettingsDataprovider.Get("DEVIZANEM").Trim();
             szla.Arfolyam = actbizfej.devarfolyam;
