@@ -51,6 +51,12 @@ namespace navonline.wpf
                         Close();
                         Done();
                     }
+
+                    if (sendingResult != null && !sendingResult.ErrorResponse.IsAnyError)
+                    {
+                        Done();
+                        Close();
+                    }
                 }
                 else
                 {

@@ -18,8 +18,8 @@ namespace navonline.wpf
 
 
         /// <summary>
-        /// Parsing follows the current culture. Text that does not parse leaves Arfolyam at its
-        /// previous value, 0 by default, yet ResultOK is still true.
+        /// Parsing follows the current culture. Text that does not parse leaves the dialog open,
+        /// to be corrected or cancelled.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -27,9 +27,9 @@ namespace navonline.wpf
             if (Decimal.TryParse(arfolyam.Text.Trim(), out l))
             {
                 Arfolyam = l;
+                ResultOK = true;
+                Close();
             }
-            ResultOK = true;
-            Close();
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)

@@ -86,7 +86,7 @@ namespace navonline.wpf.Classes
             {
                 return w.Arfolyam;
             }
-            // 0 means cancelled; callers treat any value not above 1 as no rate.
+            // 0 means cancelled; callers treat any value below 1 as no rate.
             return 0;
         }
     }

@@ -353,9 +353,9 @@ namespace navonline.wpf.Viewmodels
                 MessageBox.Show("A deviza váltási egység nincs megadva vagy kisebb mint 1", "Figyelem",
                     MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 decimal arfolyam= UIHelper.ArfolyamCsere();
-                // A cancelled dialog returns 0, and exactly 1 is also rejected here although the
-                // check above accepts 1.
-                if (arfolyam > 1)
+                // A cancelled dialog returns 0, which is rejected; 1 is accepted, as by the check
+                // above.
+                if (arfolyam >= 1)
                 {
                     Dataprovider.SetArfolyam(SelectedItem.code, arfolyam);
                     ReloadData();
