@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.IO;
 using System.Xml.Linq;
 using Briberen.Foxpro;
 using Microsoft.Win32;
@@ -45,6 +46,10 @@ namespace navonline.tests
             Assert.True(built.MultipleActiveResultSets);
             Assert.Equal("NAVOnlineSzamla", built.ApplicationName);
 
+            LegacySettings.Set("DRIVER=SQL Server; SERVER=dbhost,1433; DATABASE=szamla; UID=sa; PWD=titok");
+            var spaced = FoxproCompatiblity.ConvertFromOldConnectionString();
+            Assert.Equal(new[] { ci.Server, ci.Database, ci.User, ci.Password }, new[] { spaced.Server, spaced.Database, spaced.User, spaced.Password });
+
             var entity = FoxproCompatiblity.CreateConnectionString("res://*/Model.csdl", ci.Server, ci.Database, true, ci.User, ci.Password);
             Assert.Contains("provider=System.Data.SqlClient", entity);
             Assert.Contains("metadata=res://*/Model.csdl", entity);
@@ -62,6 +67,22 @@ namespace navonline.tests
             Assert.True(ci.TrustedConnection);
             Assert.Equal("", ci.User);
             Assert.Equal("", ci.Password);
+        }
+
+        [Fact]
+        public void ARegistryKeyWithoutTheValueLeavesTheIniString()
+        {
+            var ini = Path.Combine(Directory.GetCurrentDirectory(), "szamlamester.ini");
+            File.WriteAllLines(ini, new[] { "[szamlamester]", "connectionstring=\"SERVER=inihost;DATABASE=szamla;UID=sa;PWD=titok\"" });
+            Registry.CurrentUser.CreateSubKey(@"Software\Briberen\GrafVir").DeleteValue("ConnectString", false);
+            try
+            {
+                Assert.Equal("inihost", FoxproCompatiblity.ConvertFromOldConnectionString().Server);
+            }
+            finally
+            {
+                File.Delete(ini);
+            }
         }
 
         [Theory]

@@ -87,9 +87,10 @@ namespace navonline.core.Http
 
             try
             {
-                // The request stream is not closed before GetResponse is called.
+                // The request stream is closed before GetResponse is called.
                 var writestream = request.GetRequestStream();
                 writestream.Write(data, 0, data.Length);
+                writestream.Close();
 
                 try
                 {

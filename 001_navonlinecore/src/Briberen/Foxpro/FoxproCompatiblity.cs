@@ -41,15 +41,15 @@ namespace Briberen.Foxpro
             var ci = new ConnectionInfo {Password = "", User = ""};
 
             var oldConnectionString = GetOldConnectionStringFromSettings();
-            var arr = oldConnectionString.Split(Convert.ToChar(";"));
+            var arr = oldConnectionString.Split(Convert.ToChar(";")).Select(x => x.TrimStart()).ToArray();
             // Fewer than three ';'-separated parts is rejected before any key is looked up.
             if (arr.Length < 3)
                 throw new ApplicationException("A kapcsolódási érték kisebb mint:" + oldConnectionString);            
             var server = arr.FirstOrDefault(x => x.ToLower().Contains("server="));
             if (server == null)
                 throw new ApplicationException("A kapcsolódási érték nincs: SERVER:" + oldConnectionString);            
-            // Substring(7) assumes the part starts with "server=", so any leading space or other
-            // prefix shifts the value.
+            // Substring(7) assumes the part starts with "server=" once its leading spaces are
+            // trimmed, so any other prefix shifts the value.
             ci.Server = server.Substring(7);
             var database = arr.FirstOrDefault(x => x.ToLower().Contains("database"));
             if (database == null)
@@ -73,8 +73,8 @@ namespace Briberen.Foxpro
         }
         /// <summary>
         /// The ini line wins over the per-application registry key, but each later registry key
-        /// (Filter, then MLapmester, then GrafVir) overrides both when present, so the last one
-        /// found decides.
+        /// (Filter, then MLapmester, then GrafVir) overrides both when it holds a value, so the
+        /// last one found decides.
         /// </summary>
         public static string GetOldConnectionStringFromSettings()
         {            
@@ -98,19 +98,18 @@ namespace Briberen.Foxpro
                 connStr = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Briberen\" + appName, "ConnectString", "");
             var val = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Briberen\Filter", "ConnectString", "");
             // Registry.GetValue returns null when the key does not exist and the "" default when
-            // the key exists without the value, so an existing key with no value still replaces
-            // the earlier result with an empty string.
-            if (val != null)
+            // the key exists without the value; neither replaces the earlier result.
+            if (!string.IsNullOrEmpty(val as string))
             {
                 connStr = val;
             }
             val = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Briberen\MLapmester", "ConnectString", "");
-            if (val != null)
+            if (!string.IsNullOrEmpty(val as string))
             {
                 connStr = val;
             }
             val = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Briberen\GrafVir", "ConnectString", "");
-            if (val != null)
+            if (!string.IsNullOrEmpty(val as string))
             {
                 connStr = val;
             }         
