@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using navonline.core.Http;
 using navonline.DTO;
 using navonline.Managers;

@@ -36,7 +36,7 @@ namespace navonline.syrorel
                     .OrderByDescending(p=>p.kelt)
                     .ThenByDescending(p=>p.bizszam)
                     .ToList();
-                return result.ToList();
+                return result;
             }
         }
 

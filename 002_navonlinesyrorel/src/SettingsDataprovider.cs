@@ -1,6 +1,5 @@
 using Dapper;
 using navonline.syrorel.data;
-using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;

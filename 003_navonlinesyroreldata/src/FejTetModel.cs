@@ -1,4 +1,3 @@
-using navonline.syrorel.data;
 using System;
 
 namespace navonline.syrorel.data

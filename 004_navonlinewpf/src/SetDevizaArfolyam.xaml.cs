@@ -23,10 +23,9 @@ namespace navonline.wpf
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            var l = new decimal();
-            if (Decimal.TryParse(arfolyam.Text.Trim(), out l))
+            if (Decimal.TryParse(arfolyam.Text.Trim(), out var rate))
             {
-                Arfolyam = l;
+                Arfolyam = rate;
                 ResultOK = true;
                 Close();
             }

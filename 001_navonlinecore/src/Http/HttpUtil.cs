@@ -67,8 +67,7 @@ namespace navonline.core.Http
             req.ContentType = "application/xml";
 
 
-            var result = GetResponse(req, doc.ToString());
-            return result;
+            return GetResponse(req, doc.ToString());
         }
 
         public static string GetTimeStamp(string dateformat)
@@ -134,7 +133,6 @@ namespace navonline.core.Http
         /// </summary>
         private static string ProcessStatusCode(HttpWebResponse wr)
         {
-            string content ;
             if (wr.StatusCode.ToString() == "OK")
             {
                 Utils.Logger(GetTimeStamp("yyyy.MM.dd HH:mm:ss:ffff") + " Status code:" + wr.StatusDescription, Utils.loggerpath, true);    
@@ -145,10 +143,9 @@ namespace navonline.core.Http
             }
 
             Utils.Logger(GetTimeStamp("yyyy.MM.dd HH:mm:ss:ffff") + " Response length: " + wr.ContentLength, Utils.loggerpath, true);
-            var length = wr.ContentLength;
             var receivestream = wr.GetResponseStream();
             var reader = new StreamReader(receivestream, Encoding.UTF8);
-            content = reader.ReadToEnd();
+            var content = reader.ReadToEnd();
             wr.Close();
             Debug.Write(content);
             Utils.Logger(content, Utils.xmlpath + GetTimeStamp("yyyy_MM_dd_HH_mm_ss_ffff") + "_response.xml", false);

@@ -1,6 +1,5 @@
 using navonline.core.NAVClasses;
 using navonline.Managers;
-using navonline.syrorel.data;
 using navonline.DTO;
 using navonline.core;
 using navonline.core.Http;

@@ -1,9 +1,7 @@
 using navonline.core;
 using navonline.core.NAVClasses;
-using navonline.wpf.Viewmodels;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace navonline.wpf.Classes
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Data;
-using navonline.core;
 
 namespace navonline.wpf.Converters
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using System.Windows;
 using Briberen.Core.Wpf.Wpf;
@@ -234,7 +233,7 @@ namespace navonline.wpf.Viewmodels
                 iw.Close();
                 if (result.ErrorResponse.IsAnyError)
                 {
-                    UIHelper.ShowError(result.ErrorResponse as GeneralErrorResponse);
+                    UIHelper.ShowError(result.ErrorResponse);
                 }
                 else
                 {
@@ -263,7 +262,7 @@ namespace navonline.wpf.Viewmodels
                     iw.Close();
                     if (result != null && result.ErrorResponse.IsAnyError)
                     {
-                        UIHelper.ShowError(result.ErrorResponse as GeneralErrorResponse);
+                        UIHelper.ShowError(result.ErrorResponse);
                     }
 
                     // Invoice-level errors and any business message, including warnings, are
@@ -371,7 +370,7 @@ namespace navonline.wpf.Viewmodels
                     iw.Close();
                     if (result!=null && result.ErrorResponse.IsAnyError)
                     {
-                            UIHelper.ShowError(result.ErrorResponse as GeneralErrorResponse);
+                            UIHelper.ShowError(result.ErrorResponse);
                     }
 
                     ReloadData();

@@ -41,7 +41,7 @@ namespace Briberen.Foxpro
             var ci = new ConnectionInfo {Password = "", User = ""};
 
             var oldConnectionString = GetOldConnectionStringFromSettings();
-            var arr = oldConnectionString.Split(Convert.ToChar(";")).Select(x => x.TrimStart()).ToArray();
+            var arr = oldConnectionString.Split(';').Select(x => x.TrimStart()).ToArray();
             // Fewer than three ';'-separated parts is rejected before any key is looked up.
             if (arr.Length < 3)
                 throw new ApplicationException("A kapcsolódási érték kisebb mint:" + oldConnectionString);            
