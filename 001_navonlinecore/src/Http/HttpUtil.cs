@@ -108,9 +108,7 @@ namespace navonline.core.Http
                     switch (response.StatusCode)
                     {
                         case HttpStatusCode.BadRequest:
-                            return ProcessStatusCode(response);                            
                         case HttpStatusCode.InternalServerError:
-                            return ProcessStatusCode(response);                            
                         case HttpStatusCode.Unauthorized:
                             return ProcessStatusCode(response);                            
                         default:
@@ -128,20 +126,12 @@ namespace navonline.core.Http
         }
 
         /// <summary>
-        /// Both status branches log the same line. Every response body is also written to its own
+        /// Logs the status and the length; every response body is also written to its own
         /// timestamped file in xmlpath.
         /// </summary>
         private static string ProcessStatusCode(HttpWebResponse wr)
         {
-            if (wr.StatusCode.ToString() == "OK")
-            {
-                Utils.Logger(GetTimeStamp("yyyy.MM.dd HH:mm:ss:ffff") + " Status code:" + wr.StatusDescription, Utils.loggerpath, true);    
-            }
-            else
-            {
-                Utils.Logger(GetTimeStamp("yyyy.MM.dd HH:mm:ss:ffff") + " Status code:" + wr.StatusDescription, Utils.loggerpath, true);
-            }
-
+            Utils.Logger(GetTimeStamp("yyyy.MM.dd HH:mm:ss:ffff") + " Status code:" + wr.StatusDescription, Utils.loggerpath, true);
             Utils.Logger(GetTimeStamp("yyyy.MM.dd HH:mm:ss:ffff") + " Response length: " + wr.ContentLength, Utils.loggerpath, true);
             var receivestream = wr.GetResponseStream();
             var reader = new StreamReader(receivestream, Encoding.UTF8);
