@@ -106,8 +106,8 @@ namespace navonline.syrorel
                 // Rows with a transaction ID but a DONE or ABORTED status are filtered out in
                 // memory; rows whose status is null or empty stay in the list, so they are queried
                 // again.
-                var tmp = conn.Query<BizFej>("select * from bizfej where tonav=1 and navtranid is not null");
-                return tmp.Where(p => p.tonav && p.navtranid != null && p.navresponse!="DONE" && p.navresponse!="ABORTED").ToList();
+                var rows = conn.Query<BizFej>("select * from bizfej where tonav=1 and navtranid is not null");
+                return rows.Where(p => p.tonav && p.navtranid != null && p.navresponse!="DONE" && p.navresponse!="ABORTED").ToList();
             }
         }
 

@@ -21,10 +21,10 @@ namespace navonline.syrorel
                 if (conn.State == System.Data.ConnectionState.Closed) conn.Open();
                 List<SystemPrefs> result =
                     conn.Query<SystemPrefs>("select * from systemprefs").ToList();
-                var tmp = result.FirstOrDefault(p => p.code.ToLower().Trim() == settingsname.ToLower());
-                if (tmp != null)
+                var setting = result.FirstOrDefault(p => p.code.ToLower().Trim() == settingsname.ToLower());
+                if (setting != null)
                 {
-                    return tmp.ertek;
+                    return setting.ertek;
                 }
                 return "";
             }

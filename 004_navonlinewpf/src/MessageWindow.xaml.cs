@@ -20,8 +20,8 @@ namespace navonline.wpf
         /// </summary>
         public void set()
         {
-            lv1.ItemsSource = MessageList;
-            YourListBox.ItemsSource = MessageList;
+            MessageListView.ItemsSource = MessageList;
+            MessageListBox.ItemsSource = MessageList;
 
         }
     }

@@ -37,9 +37,9 @@ namespace navonline.wpf
                     // Error details are shown only when the response carries them.
                     if (sendingResult != null && sendingResult.ErrorResponse.IsAnyError)
                     {
-                        var sI = new ShowErrorWindow();
-                        sI.SetData(sendingResult.ErrorResponse);
-                        sI.ShowDialog();
+                        var errorWindow = new ShowErrorWindow();
+                        errorWindow.SetData(sendingResult.ErrorResponse);
+                        errorWindow.ShowDialog();
                         Done();
                         Close();
                     }

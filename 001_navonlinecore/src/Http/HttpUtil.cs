@@ -34,23 +34,23 @@ namespace navonline.core.Http
         /// <param name="apiType">Lekérdezés típus, a tokencseréhez, számla kezeléshez, vagy státuszlekérdezéshez tartozik, stb. </param>
         public static string makethehttpcall(XDocument doc, NAV_APIType apiType)
         {
-            var apiClousure = "";
+            var operation = "";
             switch (apiType)
             {
                 case NAV_APIType.TokenExchange:
-                    apiClousure = "tokenExchange";
+                    operation = "tokenExchange";
                     break;
                 case NAV_APIType.ManageInvoice:
-                    apiClousure = "manageInvoice";
+                    operation = "manageInvoice";
                     break;
                 case NAV_APIType.QueryInvoiceStatus:
-                    apiClousure = "queryTransactionStatus";
+                    operation = "queryTransactionStatus";
                     break;
                 case NAV_APIType.QueryInvoiceData:
-                    apiClousure = "queryInvoiceData";
+                    operation = "queryInvoiceData";
                     break;
                 case NAV_APIType.QueryTaxPayer:
-                    apiClousure = "queryTaxpayer";
+                    operation = "queryTaxpayer";
                     break;
                 // An unmapped type leaves the path empty, posting to the bare service root.
                 default:
@@ -60,7 +60,7 @@ namespace navonline.core.Http
             // Replaces the process-wide protocol setting with TLS 1.2 only, affecting every later
             // request in the process.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            var req = (HttpWebRequest)WebRequest.Create(api + "/invoiceService/v3/" + apiClousure);
+            var req = (HttpWebRequest)WebRequest.Create(api + "/invoiceService/v3/" + operation);
 
             req.Method = "POST";
             req.Accept = "application/xml";
@@ -79,9 +79,9 @@ namespace navonline.core.Http
         /// 400, 401 and 500 responses are returned as content so the caller can parse the service's
         /// error XML; other HTTP errors are logged and rethrown, as are failures with no response.
         /// </summary>
-        private static string GetResponse(WebRequest request, string sb)
+        private static string GetResponse(WebRequest request, string body)
         {
-            var data = Encoding.UTF8.GetBytes(sb);
+            var data = Encoding.UTF8.GetBytes(body);
 
 
             try

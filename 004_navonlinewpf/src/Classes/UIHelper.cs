@@ -19,17 +19,17 @@ namespace navonline.wpf.Classes
 
         public static void ShowException(Exception ex, string message)
         {
-            string ret = ex.Message;
-            string ret1 = ex.StackTrace;
+            string text = ex.Message;
+            string stackTrace = ex.StackTrace;
             if (ex.InnerException != null && !string.IsNullOrEmpty(ex.InnerException.Message))
             {
                 // Inner message and stack trace are appended with no separator.
-                ret += ex.InnerException.Message;
-                ret1 += ex.InnerException.StackTrace;
+                text += ex.InnerException.Message;
+                stackTrace += ex.InnerException.StackTrace;
             }
                 
 
-            System.Windows.MessageBox.Show(message + ret + ret1, "Figyelem", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            System.Windows.MessageBox.Show(message + text + stackTrace, "Figyelem", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
         }
         public static void ExceptionHandler(this Exception ex, string msg = "Hiba a müvelet végrehajtása közben")
         {

@@ -128,13 +128,13 @@ namespace navonline.wpf.Viewmodels
         {
             if (SelectedItem!=null)
             {
-                string a = UIHelper.GetVatNumber(SelectedItem.adoszam);
+                string ujadoszam = UIHelper.GetVatNumber(SelectedItem.adoszam);
                 // "*" is the sentinel GetVatNumber returns when the dialog is cancelled, so a tax
                 // number that is literally "*" can never be saved.
-                if (a != "*")
+                if (ujadoszam != "*")
                 {
                     //kaptam adószámot, elmentem
-                    Dataprovider.SetAdoszam(SelectedItem.code, a);
+                    Dataprovider.SetAdoszam(SelectedItem.code, ujadoszam);
                     ReloadData();
                 }
             }
