@@ -8,15 +8,15 @@ using Xunit;
 namespace navonline.tests
 {
     /// <summary>
-    /// The jobs' library calls, as the program joins them: settings and invoices from the database
-    /// stand-in, the service stand-in at NAV_URL.
+    /// Dataprovider and NavSyrorelManager as the program calls them: settings and invoices from the
+    /// database stand-in, the service stand-in at NAV_URL.
     /// </summary>
     [Collection("stubs")]
-    public class JobTests
+    public class SyrorelTests
     {
         private readonly Stubs stubs;
 
-        public JobTests(Stubs stubs)
+        public SyrorelTests(Stubs stubs)
         {
             this.stubs = stubs;
             LegacySettings.Set(stubs.ConnectString);
