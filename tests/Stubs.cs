@@ -31,7 +31,7 @@ namespace navonline.tests
 
             port = FreePort();
             var database = Path.Combine(Path.GetTempPath(), "navonline-tests-" + port + ".db");
-            sql = Start("SqlServerStub", $"{port} \"{database}\" \"{Path.Combine(Root, "002_navonlinesyrorel", "sql", "schema.sql")}\" \"{Path.Combine(Root, "stubs", "demo.sql")}\"");
+            sql = Start("SqlServerStub", $"{port} \"{database}\" \"{Path.Combine(Root, "navonline.syrorel", "sql", "schema.sql")}\" \"{Path.Combine(Root, "stubs", "demo.sql")}\"");
             ConnectString = $"DRIVER=SQL Server;SERVER=127.0.0.1,{port};DATABASE=navonline;UID=sa;PWD=sa";
             LegacySettings.Set(ConnectString);
             Setting("NAV_URL", NavUrl);
